@@ -23,7 +23,7 @@ namespace PaymentExample
                 str = pay.refund(args[1], args[2], args[3], args[4], args[5]);
             }
             Console.WriteLine(str);
-            foreach (var field in typeof(Payment.MyPayRep).GetFields())
+            foreach (System.Reflection.FieldInfo field in typeof(Payment.MyPayRep).GetFields())
             {
                 Console.WriteLine(field.Name + "=" + field.GetValue(pay.myPayRep));
             }

@@ -24,7 +24,7 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
                              char *retVal, int size, const char *filePath)
 {
     char line[1024];
-    const char *value = def ? def : "";
+    const char *value = def;
     int inSection = 0;
     size_t n;
     FILE *f = fopen(filePath, "r");
@@ -51,13 +51,12 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
                 }
             }
         }
+        fclose(f);
     }
     n = strlen(value);
     if (n > (size_t)size - 1)
         n = size - 1;
-    memmove(retVal, value, n);
+    memcpy(retVal, value, n);
     retVal[n] = '\0';
-    if (f)
-        fclose(f);
     return (long)n;
 }

@@ -21,7 +21,7 @@ namespace PaymentDll
         [DllImport("kernel32", EntryPoint = "WritePrivateProfileString")]
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
         [DllImport("kernel32", EntryPoint = "GetPrivateProfileString")]
-        private static extern long GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
         //用#补足到指定长度
         private string getJointStr(long strLen, string str, int size)
         {
@@ -39,7 +39,7 @@ namespace PaymentDll
         {
             string appStartPath = Application.StartupPath;
             string appPath = System.IO.Path.Combine(appStartPath, "APAY.ini");
-            StringBuilder temp = new StringBuilder();
+            StringBuilder temp = new StringBuilder(500);
             long i = GetPrivateProfileString(section, key, "", temp, 500, appPath);
             return getJointStr(i, temp.ToString(), size);
         }
@@ -48,7 +48,7 @@ namespace PaymentDll
         {
             string appStartPath = System.Windows.Forms.Application.StartupPath; ;
             string appPath = System.IO.Path.Combine(appStartPath, "APAY.ini");
-            StringBuilder temp = new StringBuilder();
+            StringBuilder temp = new StringBuilder(500);
             GetPrivateProfileString(section, key, "", temp, 500, appPath);
             return temp.ToString();
         }

@@ -20,8 +20,8 @@ static char *trim(char *s)
 
 /* Copies key's value in [section] of filePath, or def, into retVal cut to size-1 characters,
    and returns the number of characters copied. */
-long GetPrivateProfileString(const char *section, const char *key, const char *def,
-                             char *retVal, int size, const char *filePath)
+int GetPrivateProfileString(const char *section, const char *key, const char *def,
+                            char *retVal, int size, const char *filePath)
 {
     char line[1024];
     const char *value = def;
@@ -58,5 +58,5 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
         n = size - 1;
     memcpy(retVal, value, n);
     retVal[n] = '\0';
-    return (long)n;
+    return (int)n;
 }

@@ -69,13 +69,13 @@ namespace PaymentDll
             StringBuilder myPayrep = new StringBuilder(3096);
             Payment.MyPayReq reqObj = new MyPayReq();
             reqObj.transactionId = transactionId;
-            // The store and operator codes are read from the [System] section on every call, so
-            // edits to APAY.ini take effect without a restart.
+            // The store, operator and POS codes are read from the [System] section on every call,
+            // so edits to APAY.ini take effect without a restart.
             string storeNo = iniReadValue("System", "marketid");
             reqObj.productStoreId = getJointStr(storeNo.Length, storeNo, 15);
             string opearNum = iniReadValue("System", "OperaNo");
             reqObj.operatorId = getJointStr(opearNum.Length, opearNum, 15);
-            string posNum = iniReadValue("System", "OperaNo");
+            string posNum = iniReadValue("System", "PosNo");
             reqObj.posId = getJointStr(posNum.Length, posNum, 15);
             reqObj.onlyOrderId = getJointStr(orderId.Length, orderId, 64);
             // Only transaction type "11" sends the payment code. Any other type sends 30 blank
@@ -163,11 +163,11 @@ namespace PaymentDll
             myPayRep.standby3 = SubString(myPayrep.ToString(), 1185, 12);
             myPayRep.standby4 = SubString(myPayrep.ToString(), 1197, 12);
             myPayRep.escapePayPlatform = SubString(myPayrep.ToString(), 1209, 20);
-            // The remainder after the fixed fields is taken by character index. When the reply is
+            // The remainder after the fixed fields is taken by byte offset too. When the reply is
             // shorter, standby5 keeps its value from an earlier call, because myPayRep is reused.
-            if (myPayrep.ToString().Length >= 1229)
+            if (Encoding.Default.GetByteCount(myPayrep.ToString()) >= 1229)
             {
-                myPayRep.standby5 = myPayrep.ToString().Substring(1229);
+                myPayRep.standby5 = SubString(myPayrep.ToString(), 1229, Encoding.Default.GetByteCount(myPayrep.ToString()) - 1229);
             }
 
             // 6-character reqId followed by the 30-character orderStatus, with padding kept.
@@ -185,7 +185,7 @@ namespace PaymentDll
             reqObj.productStoreId = getJointStr(storeNo.Length, storeNo, 15);
             string opearNum = iniReadValue("System", "OperaNo");
             reqObj.operatorId = getJointStr(opearNum.Length, opearNum, 15);
-            string posNum = iniReadValue("System", "OperaNo");
+            string posNum = iniReadValue("System", "PosNo");
             reqObj.posId = getJointStr(posNum.Length, posNum, 15);
             reqObj.onlyOrderId = getJointStr(orderId.Length, orderId, 64);
             reqObj.paySweepingCode = getJointStr(0, "", 30);
@@ -240,9 +240,9 @@ namespace PaymentDll
             myPayRep.standby3 = SubString(myPayrep.ToString(), 1185, 12);
             myPayRep.standby4 = SubString(myPayrep.ToString(), 1197, 12);
             myPayRep.escapePayPlatform = SubString(myPayrep.ToString(), 1209, 20);
-            if (myPayrep.ToString().Length >= 1229)
+            if (Encoding.Default.GetByteCount(myPayrep.ToString()) >= 1229)
             {
-                myPayRep.standby5 = myPayrep.ToString().Substring(1229);
+                myPayRep.standby5 = SubString(myPayrep.ToString(), 1229, Encoding.Default.GetByteCount(myPayrep.ToString()) - 1229);
             }
 
             str = myPayRep.reqId + myPayRep.orderStatus;

@@ -17,6 +17,9 @@ namespace PaymentDll.Tests
             Assert.Equal("UNPAID" + "NOT PAID".PadRight(30), status);
             Assert.Equal("000000001234", pay.myPayRep.originalAmount);
             Assert.StartsWith("ORDER-1 ", pay.myPayRep.sysTransactionId);
+            // The terminal is the POS code, and a localized reply leaves nothing after its 1229 bytes.
+            Assert.EndsWith("终端 0102", pay.myPayRep.reqDescribe.TrimEnd());
+            Assert.Equal("", pay.myPayRep.standby5);
         }
 
         [Fact]
@@ -27,6 +30,9 @@ namespace PaymentDll.Tests
             Assert.Equal("UNPAID" + "NOT PAID".PadRight(30), status);
             Assert.Equal("000000000500", pay.myPayRep.originalAmount);
             Assert.StartsWith("ORDER-2 ", pay.myPayRep.sysTransactionId);
+            // The terminal is the POS code, and a localized reply leaves nothing after its 1229 bytes.
+            Assert.EndsWith("终端 0102", pay.myPayRep.reqDescribe.TrimEnd());
+            Assert.Equal("", pay.myPayRep.standby5);
         }
 
         [Fact]

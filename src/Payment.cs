@@ -37,8 +37,7 @@ namespace PaymentDll
         //使用API读取值并补足长度
         private string iniReadJointValue(string section, string key, int size)
         {
-            string appStartPath = Application.StartupPath;
-            string appPath = System.IO.Path.Combine(appStartPath, "APAY.ini");
+            string appPath = System.IO.Path.Combine(Application.StartupPath, "APAY.ini");
             StringBuilder temp = new StringBuilder(500);
             long i = GetPrivateProfileString(section, key, "", temp, 500, appPath);
             return getJointStr(i, temp.ToString(), size);
@@ -46,8 +45,7 @@ namespace PaymentDll
         //使用API获取值
         private string iniReadValue(string section, string key)
         {
-            string appStartPath = System.Windows.Forms.Application.StartupPath; ;
-            string appPath = System.IO.Path.Combine(appStartPath, "APAY.ini");
+            string appPath = System.IO.Path.Combine(Application.StartupPath, "APAY.ini");
             StringBuilder temp = new StringBuilder(500);
             GetPrivateProfileString(section, key, "", temp, 500, appPath);
             return temp.ToString();
@@ -65,7 +63,6 @@ namespace PaymentDll
         /// <returns>返回状态码与描述</returns>
         public string payment(string amountStr, string orderId, string paySweepingCode, bool isJD, string transactionId)
         {
-            string str;
             StringBuilder myPayrep = new StringBuilder(3096);
             Payment.MyPayReq reqObj = new MyPayReq();
             reqObj.transactionId = transactionId;
@@ -171,13 +168,11 @@ namespace PaymentDll
             }
 
             // 6-character reqId followed by the 30-character orderStatus, with padding kept.
-            str = myPayRep.reqId + myPayRep.orderStatus;
-            return str;
+            return myPayRep.reqId + myPayRep.orderStatus;
         }
         //退款
         public string refund(string amountStr, string orderId, string refundOrderId, string originalAmount, string transactionId)
         {
-            string str;
             StringBuilder myPayrep = new StringBuilder(3096);
             Payment.MyPayReq reqObj = new MyPayReq();
             reqObj.transactionId = transactionId;
@@ -245,8 +240,7 @@ namespace PaymentDll
                 myPayRep.standby5 = SubString(myPayrep.ToString(), 1229, Encoding.Default.GetByteCount(myPayrep.ToString()) - 1229);
             }
 
-            str = myPayRep.reqId + myPayRep.orderStatus;
-            return str;
+            return myPayRep.reqId + myPayRep.orderStatus;
         }
 
         /// <summary>
@@ -257,8 +251,7 @@ namespace PaymentDll
         public static string SubString(string toSub, int startIndex, int length)
         {
             byte[] sourceBytes = Encoding.Default.GetBytes(toSub);
-            string targetString = Encoding.Default.GetString(sourceBytes, startIndex, length);
-            return targetString;
+            return Encoding.Default.GetString(sourceBytes, startIndex, length);
         }
         //存储请求值
         public class MyPayReq

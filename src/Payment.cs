@@ -39,8 +39,8 @@ namespace PaymentDll
         {
             string appPath = System.IO.Path.Combine(Application.StartupPath, "APAY.ini");
             StringBuilder temp = new StringBuilder(500);
-            long i = GetPrivateProfileString(section, key, "", temp, 500, appPath);
-            return getJointStr(i, temp.ToString(), size);
+            long length = GetPrivateProfileString(section, key, "", temp, 500, appPath);
+            return getJointStr(length, temp.ToString(), size);
         }
         //使用API获取值
         private string iniReadValue(string section, string key)
@@ -70,8 +70,8 @@ namespace PaymentDll
             // so edits to APAY.ini take effect without a restart.
             string storeNo = iniReadValue("System", "marketid");
             reqObj.productStoreId = getJointStr(storeNo.Length, storeNo, 15);
-            string opearNum = iniReadValue("System", "OperaNo");
-            reqObj.operatorId = getJointStr(opearNum.Length, opearNum, 15);
+            string operaNum = iniReadValue("System", "OperaNo");
+            reqObj.operatorId = getJointStr(operaNum.Length, operaNum, 15);
             string posNum = iniReadValue("System", "PosNo");
             reqObj.posId = getJointStr(posNum.Length, posNum, 15);
             reqObj.onlyOrderId = getJointStr(orderId.Length, orderId, 64);
@@ -178,8 +178,8 @@ namespace PaymentDll
             reqObj.transactionId = transactionId;
             string storeNo = iniReadValue("System", "marketid");
             reqObj.productStoreId = getJointStr(storeNo.Length, storeNo, 15);
-            string opearNum = iniReadValue("System", "OperaNo");
-            reqObj.operatorId = getJointStr(opearNum.Length, opearNum, 15);
+            string operaNum = iniReadValue("System", "OperaNo");
+            reqObj.operatorId = getJointStr(operaNum.Length, operaNum, 15);
             string posNum = iniReadValue("System", "PosNo");
             reqObj.posId = getJointStr(posNum.Length, posNum, 15);
             reqObj.onlyOrderId = getJointStr(orderId.Length, orderId, 64);
